@@ -11,11 +11,11 @@ namespace PocketVehicles;
 /// <summary>
 /// The same string is the Harmony id below.
 /// </summary>
-[BepInPlugin("galteno.sotf.pocketvehicles", "PocketVehicles", "0.3.0")]
+[BepInPlugin("galteno.sotf.pocketvehicles", "PocketVehicles", Version)]
 public class Plugin : BasePlugin
 {
     /// <summary>
-    /// Keep equal to the version in the BepInPlugin attribute. Only the load message uses it.
+    /// The BepInPlugin attribute and the load message both use it.
     /// </summary>
     internal const string Version = "0.3.0";
 

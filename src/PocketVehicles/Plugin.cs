@@ -129,7 +129,7 @@ internal static class Patches
         {
             try { Vehicles.PickingUp(__instance._itemId); }
             catch (Exception e) { Plugin.Logger.LogError($"Pickup check failed (the game's pickup goes on): {e}"); }
-         }
+        }
     }
 
     /// <summary>
